@@ -20,6 +20,7 @@ using System.Windows.Forms;
 [assembly: System.Reflection.AssemblyProduct("BookUnbox")]
 [assembly: System.Reflection.AssemblyVersion("1.0.1.0")]
 [assembly: System.Reflection.AssemblyFileVersion("1.0.1.0")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("BookUnbox.Tests")]
 
 sealed class Book
 {
