@@ -550,12 +550,12 @@ internal sealed class LibraryWindow : Form
         // Guarded like `ToggleBook`, so Enter or a double click on an empty grid or during a
         // search does nothing.
         Book book = Current(); if (busy || book == null) return;
+        using (var titleFont = new System.Drawing.Font(Font.FontFamily, 17, System.Drawing.FontStyle.Bold))
         using (var dialog = new Form { Text = UiText.T("Карточка книги"), Size = new System.Drawing.Size(740, 490), MinimumSize = new System.Drawing.Size(420, 300), StartPosition = FormStartPosition.CenterParent })
         using (var layout = new TableLayoutPanel { Dock = DockStyle.Fill, Padding = new Padding(18), ColumnCount = 1, RowCount = 3 })
         using (var title = new Label { AutoSize = true, Text = book.Title })
         using (var body = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true, FlowDirection = FlowDirection.TopDown, WrapContents = false, TabStop = true, AccessibleName = UiText.T("Сведения о книге"), Padding = new Padding(4) })
         using (var close = new Button { DialogResult = DialogResult.Cancel, Anchor = AnchorStyles.Right })
-        using (var titleFont = new System.Drawing.Font(Font.FontFamily, 17, System.Drawing.FontStyle.Bold))
         {
             layout.RowStyles.Add(new RowStyle(SizeType.AutoSize)); layout.RowStyles.Add(new RowStyle(SizeType.Percent, 100)); layout.RowStyles.Add(new RowStyle(SizeType.AutoSize));
             title.Font = titleFont; body.Controls.Add(title);
