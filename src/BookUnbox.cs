@@ -88,23 +88,23 @@ sealed class Catalog
             using (var reader = new StreamReader(index.Open(), new UTF8Encoding(false, true)))
             for (string line; (line = reader.ReadLine()) != null;)
             {
-                var f = line.Split('\u0004');
+                var fields = line.Split('\u0004');
                 // Lines with fewer than 12 fields, or whose file name or extension could escape
                 // the folder or is not a valid file name, are skipped.
-                if (f.Length < 12 || !SafeName(f[5]) || !SafeName(f[9])) continue;
+                if (fields.Length < 12 || !SafeName(fields[5]) || !SafeName(fields[9])) continue;
                 // Records whose ninth field is "1" are kept only if the archive actually lists
                 // "file.ext"; if the archive could not be read, the set is empty and all such
                 // records are dropped.
-                if (f[8] == "1")
+                if (fields[8] == "1")
                 {
                     if (files == null) files = ReadArchiveFiles(archive);
-                    if (!files.Contains(f[5] + "." + f[9])) continue;
+                    if (!files.Contains(fields[5] + "." + fields[9])) continue;
                 }
                 // The display author replaces commas with spaces per author, so "Smith,John,:"
                 // shows as "Smith John"; genres "sf:fantasy:" become "sf, fantasy".
-                Books.Add(new Book { AuthorRecord = f[0], Author = string.Join("; ", f[0].Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries).Select(a => a.Replace(',', ' ').Trim())),
-                    Genre = f[1].TrimEnd(':').Replace(":", ", "),
-                    Title = f[2], Series = f[3], Number = f[4], File = f[5], Extension = f[9], Date = f[10], Language = f[11],
+                Books.Add(new Book { AuthorRecord = fields[0], Author = string.Join("; ", fields[0].Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries).Select(a => a.Replace(',', ' ').Trim())),
+                    Genre = fields[1].TrimEnd(':').Replace(":", ", "),
+                    Title = fields[2], Series = fields[3], Number = fields[4], File = fields[5], Extension = fields[9], Date = fields[10], Language = fields[11],
                     Archive = archive });
             }
         }

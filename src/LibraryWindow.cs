@@ -63,7 +63,7 @@ internal sealed class LibraryWindow : Form
     /// </summary>
     private bool translating;
     private readonly ComboBox theme = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
-    private readonly string preferences = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Library.theme");
+    private readonly string themeFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Library.theme");
     /// <summary>
     /// Native calls used for the title bar colors, the scroll bar theme, the search box hint and
     /// accessibility notifications; each needs a control whose handle already exists.
@@ -120,18 +120,18 @@ internal sealed class LibraryWindow : Form
         // now and given its text and handler further down.
         Configure(search, UiText.T("&Найти"), async (_, __) => await Search()); searchBar.Controls.Add(search, 1, 0); searchBar.ColumnCount = 3; searchBar.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize)); searchBar.Controls.Add(export, 2, 0);
         layout.Controls.Add(searchBar, 0, 0);
-        var top = new FlowLayoutPanel { AutoSize = true, Dock = DockStyle.Fill };
-        top.Controls.Add(themeLabel);
-        theme.AccessibleName = UiText.T("Тема оформления"); theme.Width = 220; ConfigureComboAppearance(theme); ConfigureComboAppearance(interfaceLanguage); theme.Items.AddRange(new object[] { UiText.T("Тёмная"), UiText.T("Светлая"), UiText.T("Высокий контраст"), UiText.T("Системная") }); top.Controls.Add(theme);
-        top.Controls.Add(languageLabel);
+        var settingsBar = new FlowLayoutPanel { AutoSize = true, Dock = DockStyle.Fill };
+        settingsBar.Controls.Add(themeLabel);
+        theme.AccessibleName = UiText.T("Тема оформления"); theme.Width = 220; ConfigureComboAppearance(theme); ConfigureComboAppearance(interfaceLanguage); theme.Items.AddRange(new object[] { UiText.T("Тёмная"), UiText.T("Светлая"), UiText.T("Высокий контраст"), UiText.T("Системная") }); settingsBar.Controls.Add(theme);
+        settingsBar.Controls.Add(languageLabel);
         // Index 0 follows the system language and 1 and 2 are fixed languages, which is why `Main`
         // clamps the saved value to 0..2 before this assignment.
-        interfaceLanguage.Margin = new Padding(3, 3, 3, 6); interfaceLanguage.Items.AddRange(new object[] { UiText.T("Системный язык"), "Русский", "English" }); interfaceLanguage.SelectedIndex = UiText.Language; top.Controls.Add(interfaceLanguage);
-        Configure(about, UiText.T("&О программе"), (_, __) => ShowAbout()); top.Controls.Add(about);
-        var topLayout = new TableLayoutPanel { AutoSize = true, Dock = DockStyle.Fill, ColumnCount = 2, TabIndex = 5 }; topLayout.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));topLayout.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));topLayout.Controls.Add(top, 0, 0);
-        topLayout.Controls.Add(new Label { Text = "© Alex Sample 2026 · GNU GPL v3", AutoSize=true, Anchor=AnchorStyles.Right }, 1, 0);
-        top.Padding=new Padding(0,4,0,6); theme.Margin=new Padding(3,3,3,6);
-        layout.Controls.Add(topLayout, 0, 5);
+        interfaceLanguage.Margin = new Padding(3, 3, 3, 6); interfaceLanguage.Items.AddRange(new object[] { UiText.T("Системный язык"), "Русский", "English" }); interfaceLanguage.SelectedIndex = UiText.Language; settingsBar.Controls.Add(interfaceLanguage);
+        Configure(about, UiText.T("&О программе"), (_, __) => ShowAbout()); settingsBar.Controls.Add(about);
+        var bottomBar = new TableLayoutPanel { AutoSize = true, Dock = DockStyle.Fill, ColumnCount = 2, TabIndex = 5 }; bottomBar.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));bottomBar.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));bottomBar.Controls.Add(settingsBar, 0, 0);
+        bottomBar.Controls.Add(new Label { Text = "© Alex Sample 2026 · GNU GPL v3", AutoSize=true, Anchor=AnchorStyles.Right }, 1, 0);
+        settingsBar.Padding=new Padding(0,4,0,6); theme.Margin=new Padding(3,3,3,6);
+        layout.Controls.Add(bottomBar, 0, 5);
         status.Margin = new Padding(3, 10, 3, 5);
         layout.Controls.Add(status, 0, 1);
         // Every added row becomes a `BookRow`, which `StyleMarkedRow` and the cell accessibility
@@ -200,17 +200,17 @@ internal sealed class LibraryWindow : Form
         layout.Controls.Add(commands, 0, 4);
         // Moves the bottom bar to the end of the layout's control collection, after every other
         // row.
-        layout.Controls.SetChildIndex(topLayout, layout.Controls.Count - 1);
+        layout.Controls.SetChildIndex(bottomBar, layout.Controls.Count - 1);
         // Controls are created in the visual order above for screen readers, but
         // Tab must search before moving to the result list.
         searchBar.TabIndex=0; results.TabIndex=2; paging.TabIndex=3; commands.TabIndex=4;
         // Any read failure or non-number leaves 0, and the next line clamps the value to the four
         // theme entries.
-        int savedTheme = 0; try { if (File.Exists(preferences)) int.TryParse(File.ReadAllText(preferences), out savedTheme); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+        int savedTheme = 0; try { if (File.Exists(themeFile)) int.TryParse(File.ReadAllText(themeFile), out savedTheme); } catch (IOException) { } catch (UnauthorizedAccessException) { }
         theme.SelectedIndex = Math.Max(0, Math.Min(theme.Items.Count - 1, savedTheme));
         // Saves the new index only after re-theming the window and the title bar; write failures
         // are ignored so a read-only folder does not break theme switching.
-        theme.SelectedIndexChanged += (_, __) => { if (translating) return; ApplyTheme(this); ApplyTitleTheme(); try { File.WriteAllText(preferences, theme.SelectedIndex.ToString()); } catch (IOException) { } catch (UnauthorizedAccessException) { } };
+        theme.SelectedIndexChanged += (_, __) => { if (translating) return; ApplyTheme(this); ApplyTitleTheme(); try { File.WriteAllText(themeFile, theme.SelectedIndex.ToString()); } catch (IOException) { } catch (UnauthorizedAccessException) { } };
         ApplyTheme(this); ApplyTitleTheme();
         // Enter in the query box starts a search, while `ProcessCmdKey` catches Enter in the grid
         // before it reaches this button.
@@ -304,15 +304,15 @@ internal sealed class LibraryWindow : Form
     {
         // Recomputes the mark from `selected` on every call, so the row always follows the set;
         // the cast relies on `RowTemplate` being a `BookRow`.
-        var cell = (BookRow)row; cell.Marked = selected.Contains((Book)row.Tag);
+        var bookRow = (BookRow)row; bookRow.Marked = selected.Contains((Book)row.Tag);
         bool accessibility = SystemInformation.HighContrast || theme.SelectedIndex == 3;
         var marked = accessibility ? SystemColors.Highlight : theme.SelectedIndex == 1 ? Color.FromArgb(214, 240, 226) : theme.SelectedIndex == 2 ? Color.FromArgb(0, 66, 52) : Color.FromArgb(19, 73, 64);
         // `Color.Empty` lets an unmarked row fall back to the grid's `DefaultCellStyle` colors set
         // in `ApplyTheme`.
-        row.DefaultCellStyle.BackColor = cell.Marked ? marked : Color.Empty;
-        row.DefaultCellStyle.ForeColor = cell.Marked && accessibility ? SystemColors.HighlightText : Color.Empty;
-        row.DefaultCellStyle.SelectionBackColor = cell.Marked && !accessibility ? Color.FromArgb(0, 96, 76) : Color.Empty;
-        row.DefaultCellStyle.SelectionForeColor = cell.Marked && !accessibility ? Color.White : Color.Empty;
+        row.DefaultCellStyle.BackColor = bookRow.Marked ? marked : Color.Empty;
+        row.DefaultCellStyle.ForeColor = bookRow.Marked && accessibility ? SystemColors.HighlightText : Color.Empty;
+        row.DefaultCellStyle.SelectionBackColor = bookRow.Marked && !accessibility ? Color.FromArgb(0, 96, 76) : Color.Empty;
+        row.DefaultCellStyle.SelectionForeColor = bookRow.Marked && !accessibility ? Color.White : Color.Empty;
     }
     private void StyleDialog(Form dialog)
     {
@@ -418,10 +418,10 @@ internal sealed class LibraryWindow : Form
         {
             // A missing index raises an exception, so it is reported by the same catch as a failed
             // load.
-            string[] option = Directory.GetFiles(directory, "*.inpx"); if (option.Length == 0) throw new FileNotFoundException(UiText.T("Положите программу рядом с индексом INPX и запустите снова."));
+            string[] indexes = Directory.GetFiles(directory, "*.inpx"); if (indexes.Length == 0) throw new FileNotFoundException(UiText.T("Положите программу рядом с индексом INPX и запустите снова."));
             // With several indexes the user picks one; cancelling that dialog closes the main
             // window.
-            string path = option[0]; if (option.Length > 1) using (var dialog = new OpenFileDialog { Title = UiText.T("Выберите индекс библиотеки"), Filter = UiText.T("Индекс INPX") + "|*.inpx", InitialDirectory = directory, FileName = Path.GetFileName(path) }) { if (dialog.ShowDialog(this) != DialogResult.OK) { Close(); return; } path = dialog.FileName; }
+            string path = indexes[0]; if (indexes.Length > 1) using (var dialog = new OpenFileDialog { Title = UiText.T("Выберите индекс библиотеки"), Filter = UiText.T("Индекс INPX") + "|*.inpx", InitialDirectory = directory, FileName = Path.GetFileName(path) }) { if (dialog.ShowDialog(this) != DialogResult.OK) { Close(); return; } path = dialog.FileName; }
             // The catalog is built and loaded on a worker thread and assigned only when loading
             // finishes. It gets the folder of the chosen index.
             catalog = await System.Threading.Tasks.Task.Run(() => { var result = new Catalog(Path.GetDirectoryName(path)); result.Load(path); return result; });
