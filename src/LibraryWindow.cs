@@ -108,7 +108,7 @@ internal sealed class LibraryWindow : Form
         var layout = new TableLayoutPanel { Dock = DockStyle.Fill, Padding = new Padding(14), ColumnCount = 1, RowCount = 6 };
         // Only the results row (index 2) takes the spare height; all other rows size to their
         // contents.
-        for (int i = 0; i < 6; i++) layout.RowStyles.Add(i == 2 ? new RowStyle(SizeType.Percent, 100) : new RowStyle(SizeType.AutoSize));
+        for (int i = 0; i < layout.RowCount; i++) layout.RowStyles.Add(i == 2 ? new RowStyle(SizeType.Percent, 100) : new RowStyle(SizeType.AutoSize));
         Controls.Add(layout);
         var searchBar = new TableLayoutPanel { AutoSize = true, Dock = DockStyle.Fill, ColumnCount = 2 }; searchBar.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100)); searchBar.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
         // The returned label is kept so `ApplyLanguage` can retranslate it later.
@@ -474,7 +474,7 @@ internal sealed class LibraryWindow : Form
         // With no sort chosen, the list is returned as it is, so `Search` keeps the catalog's
         // order.
         if (sortColumn < 0) return books;
-        Func<Book, string> key = sortColumn == 0 ? (Func<Book, string>)(b => b.Author) : sortColumn == 1 ? b => b.Title : sortColumn == 2 ? (Func<Book, string>)(b => b.Date) : b => b.Language;
+        Func<Book, string> key = sortColumn == 0 ? b => b.Author : sortColumn == 1 ? b => b.Title : sortColumn == 2 ? (Func<Book, string>)(b => b.Date) : b => b.Language;
         // The date column is compared ordinally; the other columns use the current culture and
         // ignore case.
         var comparer = sortColumn == 2 ? StringComparer.Ordinal : StringComparer.CurrentCultureIgnoreCase;
